@@ -47,4 +47,24 @@ public class InstallerTests
     {
         Assert.Equal(1, Helper("Edge", false));
     }
+
+    [Theory]
+    [InlineData("chrome", "Chrome")]
+    [InlineData("edge", "Edge")]
+    public void StartUnpacksTheExtensionAndLoadsItIntoTheNamedBrowser(string argument, string browser)
+    {
+        string folder = Path.Combine(temp, "Veldeza", "浏览器扩展", "6060700");
+        string log = Path.Combine(temp, (browser == "Edge" ? "msedge" : "chrome") + ".log");
+        // The second run unpacks over the files of the first.
+        for (int run = 0; run < 2; run++)
+        {
+            Assert.Equal(0, Run(Path.Combine(Root, "stubs", "start"), argument));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(log), 10000));
+            Assert.Equal("--load-extension=" + Path.Combine(folder, browser) + "\n", File.ReadAllText(log));
+            File.Delete(log);
+        }
+        Assert.True(File.Exists(Path.Combine(folder, "Edge", "manifest.json")));
+        Assert.True(File.Exists(Path.Combine(folder, "Chrome", "manifest.json")));
+        Assert.True(File.Exists(Path.Combine(temp, "Veldeza", "安装助手", "InstallExtension.ps1")));
+    }
 }
