@@ -20,7 +20,7 @@ internal static class InstallerEntry
     {
         // Captured before this process shows any window, so it is the window that was in front at
         // launch; it is handed to the helper as -BrowserWindowHandle.
-        IntPtr parent = GetForegroundWindow();
+        IntPtr foregroundWindow = GetForegroundWindow();
         bool ownerMutex;
         // Local scope limits the single-instance check to the current session.
         using (Mutex mutex = new Mutex(true, "Local\\Veldeza.BrowserExtensionSetup", out ownerMutex))
@@ -44,7 +44,7 @@ internal static class InstallerEntry
                 ProcessStartInfo info = new ProcessStartInfo(powershell);
                 info.UseShellExecute = false;
                 info.CreateNoWindow = true;
-                info.Arguments = "-NoProfile -STA -ExecutionPolicy RemoteSigned -File \"" + script + "\" -ExtensionPath \"" + folder + "\" -Browser " + browser + " -BrowserWindowHandle " + parent.ToInt64().ToString(CultureInfo.InvariantCulture);
+                info.Arguments = "-NoProfile -STA -ExecutionPolicy RemoteSigned -File \"" + script + "\" -ExtensionPath \"" + folder + "\" -Browser " + browser + " -BrowserWindowHandle " + foregroundWindow.ToInt64().ToString(CultureInfo.InvariantCulture);
                 using (Process process = Process.Start(info))
                 {
                     process.WaitForExit();
